@@ -1,0 +1,13 @@
+using Realms;
+using Realms.Schema;
+using System.Runtime.CompilerServices;
+
+internal class RealmModuleInitializer
+{
+    [Preserve]
+    public static void Initialize()
+    {
+        // Registers AccountRealm as the only type in the default Realm schema.
+        RealmSchema.AddDefaultTypes(new[] { typeof(itoken.Model.AccountRealm) });
+    }
+}
