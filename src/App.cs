@@ -11,7 +11,6 @@ using System.Reflection;
 using System.Security.Cryptography;
 using Xamarin.Forms;
 using itoken.Model;
-using Plugin.CurrentActivity;
 using itoken.View;
 
 namespace itoken

@@ -8,6 +8,7 @@ using itoken.Crypto;
 using itoken.Model;
 using itoken.Utility;
 using System.Globalization;
+using Resource = itoken.Droid.Resource;
 using I18NPortable;
 
 namespace itoken

@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 internal class RealmModuleInitializer
 {
     [Preserve]
+    [ModuleInitializer]
     public static void Initialize()
     {
         // Registers AccountRealm as the only type in the default Realm schema.

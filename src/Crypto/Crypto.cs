@@ -5,8 +5,8 @@ namespace itoken.Crypto
 {
     static class Crypto
     {
-        private static readonly String AES_KEY =  "";
-        private static readonly String AES_IV =  "";
+        private static readonly String AES_KEY =  "\u0012\u0172\u024d\u0350\u0455\u054c\u0656\u0771\u0871\u095f\u0a20\u0b58\u0c25\u0d2a\u0e50\u0f66\u1064\u1178\u125c\u134c\u1445\u1543\u165a\u175b\u1845\u1962\u1a5c\u1b7c\u1c6a\u1d32\u1e6a\u1f70";
+        private static readonly String AES_IV =  "\u0044\u0144\u0249\u036e\u0448\u0563\u065a\u0773\u084d\u0963\u0a73\u0b42\u0c31\u0d31\u0e73\u0f7b";
         private static readonly String AES_KEY_OLD = "";
         private static readonly String AES_IV_OLD = "";
         private static readonly String AES_KEY_SETTING =  "";

@@ -1,20 +1,13 @@
 using Android.App;
 using Android.Content.PM;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
-using Plugin.CurrentActivity;
 using Android.OS;
-using AndroidX.Core.App;
 using AndroidX.Core.Content;
-using AndroidX.Biometric;
 using itoken.Droid.Utility;
 using Android.Content;
 using Android;
 using Xamarin.Essentials;
-using Microsoft.AppCenter.Analytics;
-using Plugin.Fingerprint;
-using itoken.Localization;
 
 namespace itoken.Droid
 {

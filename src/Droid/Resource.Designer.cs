@@ -8,6 +8,271 @@ namespace itoken.Droid {
 	/// </summary>
 	public partial class Resource {
 		
+		public partial class Array
+		{
+			
+			// aapt resource value: 0x7F010000
+			public const int companyId = 2130771968;
+			
+			static Array()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Array()
+			{
+			}
+		}
+		
+		public partial class Color
+		{
+			
+			// aapt resource value: 0x7F020000
+			public const int ThemePrimary = 2130837504;
+			
+			static Color()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Color()
+			{
+			}
+		}
+		
+		public partial class Drawable
+		{
+			
+			// aapt resource value: 0x7F030000
+			public const int BannerBackgroundGradient0 = 2130903040;
+			
+			// aapt resource value: 0x7F030001
+			public const int BannerBackgroundGradient1 = 2130903041;
+			
+			// aapt resource value: 0x7F030002
+			public const int BannerBackgroundGradient2 = 2130903042;
+			
+			// aapt resource value: 0x7F030003
+			public const int checkbox_checked = 2130903043;
+			
+			// aapt resource value: 0x7F030004
+			public const int checkbox_unchecked = 2130903044;
+			
+			// aapt resource value: 0x7F030005
+			public const int ic_back = 2130903045;
+			
+			// aapt resource value: 0x7F030006
+			public const int logo = 2130903046;
+			
+			// aapt resource value: 0x7F030007
+			public const int scan = 2130903047;
+			
+			static Drawable()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable()
+			{
+			}
+		}
+		
+		public partial class Id
+		{
+			
+			// aapt resource value: 0x7F040000
+			public const int accountNo = 2130968576;
+			
+			// aapt resource value: 0x7F040001
+			public const int aimViewContainer = 2130968577;
+			
+			// aapt resource value: 0x7F040002
+			public const int albumButton = 2130968578;
+			
+			// aapt resource value: 0x7F040003
+			public const int bannerImageView = 2130968579;
+			
+			// aapt resource value: 0x7F040004
+			public const int checkBox = 2130968580;
+			
+			// aapt resource value: 0x7F040005
+			public const int companyName = 2130968581;
+			
+			// aapt resource value: 0x7F040006
+			public const int container = 2130968582;
+			
+			// aapt resource value: 0x7F040007
+			public const int detail = 2130968583;
+			
+			// aapt resource value: 0x7F040008
+			public const int et_confirmnew_password = 2130968584;
+			
+			// aapt resource value: 0x7F040009
+			public const int et_currentPassword = 2130968585;
+			
+			// aapt resource value: 0x7F04000A
+			public const int et_new_password = 2130968586;
+			
+			// aapt resource value: 0x7F04000B
+			public const int et_password = 2130968587;
+			
+			// aapt resource value: 0x7F04000C
+			public const int fragmentContainer = 2130968588;
+			
+			// aapt resource value: 0x7F04000D
+			public const int loginTextView = 2130968589;
+			
+			// aapt resource value: 0x7F04000E
+			public const int positionTextView = 2130968590;
+			
+			// aapt resource value: 0x7F04000F
+			public const int profilePic = 2130968591;
+			
+			// aapt resource value: 0x7F040010
+			public const int progressBar = 2130968592;
+			
+			// aapt resource value: 0x7F040011
+			public const int qrCodeImageView = 2130968593;
+			
+			// aapt resource value: 0x7F040012
+			public const int recyclerView = 2130968594;
+			
+			// aapt resource value: 0x7F040013
+			public const int scanImageView = 2130968595;
+			
+			// aapt resource value: 0x7F040014
+			public const int title = 2130968596;
+			
+			// aapt resource value: 0x7F040015
+			public const int toolbar = 2130968597;
+			
+			// aapt resource value: 0x7F040016
+			public const int Toolbar = 2130968598;
+			
+			// aapt resource value: 0x7F040017
+			public const int toolbar_action = 2130968599;
+			
+			// aapt resource value: 0x7F040018
+			public const int toolbar_back = 2130968600;
+			
+			// aapt resource value: 0x7F040019
+			public const int toolbar_logo = 2130968601;
+			
+			// aapt resource value: 0x7F04001A
+			public const int toolbar_title = 2130968602;
+			
+			// aapt resource value: 0x7F04001B
+			public const int tv_error_change_password = 2130968603;
+			
+			// aapt resource value: 0x7F04001C
+			public const int tv_network_inaccessibility_detail = 2130968604;
+			
+			// aapt resource value: 0x7F04001D
+			public const int tv_network_inaccessibility_title = 2130968605;
+			
+			// aapt resource value: 0x7F04001E
+			public const int webView = 2130968606;
+			
+			static Id()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Id()
+			{
+			}
+		}
+		
+		public partial class Integer
+		{
+			
+			// aapt resource value: 0x7F050000
+			public const int isSharedApp = 2131034112;
+			
+			static Integer()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Integer()
+			{
+			}
+		}
+		
+		public partial class Layout
+		{
+			
+			// aapt resource value: 0x7F060000
+			public const int activity_offline = 2131099648;
+			
+			// aapt resource value: 0x7F060001
+			public const int AuthenticatorItem = 2131099649;
+			
+			// aapt resource value: 0x7F060002
+			public const int HomeView = 2131099650;
+			
+			// aapt resource value: 0x7F060003
+			public const int QRCodeView = 2131099651;
+			
+			// aapt resource value: 0x7F060004
+			public const int ScanCodeOverlay = 2131099652;
+			
+			// aapt resource value: 0x7F060005
+			public const int ScanCodeView = 2131099653;
+			
+			// aapt resource value: 0x7F060006
+			public const int SecurityAlertView = 2131099654;
+			
+			// aapt resource value: 0x7F060007
+			public const int SetupSuccessActivity = 2131099655;
+			
+			// aapt resource value: 0x7F060008
+			public const int SetupSuccessFragment = 2131099656;
+			
+			// aapt resource value: 0x7F060009
+			public const int toolbar = 2131099657;
+			
+			// aapt resource value: 0x7F06000A
+			public const int UnlockActivity = 2131099658;
+			
+			// aapt resource value: 0x7F06000B
+			public const int UnlockFragment = 2131099659;
+			
+			// aapt resource value: 0x7F06000C
+			public const int view_change_password = 2131099660;
+			
+			// aapt resource value: 0x7F06000D
+			public const int WebViewActivity = 2131099661;
+			
+			static Layout()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Layout()
+			{
+			}
+		}
+		
+		public partial class Transition
+		{
+			
+			// aapt resource value: 0x7F070000
+			public const int slide_in_left = 2131165184;
+			
+			// aapt resource value: 0x7F070001
+			public const int slide_out_right = 2131165185;
+			
+			static Transition()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Transition()
+			{
+			}
+		}
+		
 		public partial class Style {
 			
 			static Style() {

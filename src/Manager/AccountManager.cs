@@ -281,7 +281,7 @@ namespace itoken.Manager
                                 onDone.Invoke(new Response(0, null));
                             });
 
-                            return;
+                            continue;
                         }
                         catch (Exception ex)
                         {

@@ -3,8 +3,6 @@ using System;
 using Realms;
 using PropertyChanged;
 using itoken.Droid;
-using itoken.API;
-using itoken.Util;
 using itoken.View;
 
 namespace itoken.Model

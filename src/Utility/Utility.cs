@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Java.Security;
 using System.Text.RegularExpressions;
 using RestSharp.Extensions;
 
@@ -75,7 +74,7 @@ namespace itoken.Utility
                     os.WriteBytes("id\n");
                     os.Flush();
 
-                    String currUid = osRes.ReadUTF();
+                    String currUid = osRes.ReadLine();
                     bool exitSu = false;
                     if (null == currUid)
                     {

@@ -10,7 +10,6 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using itoken.Droid.View;
-using itoken.Service;
 using itoken.Utility;
 using Realms;
 using Toolbar = itoken.Droid.View.Toolbar;
@@ -95,7 +94,7 @@ namespace itoken.Droid.Activity
             var currentPassword = _currentPasswordInput.Text;
             var newPassword = _newPasswordInput.Text;
             var confirmNewPassword = _confirmPasswordInput.Text;
-            if (string.IsNullOrEmpty(currentPassword))
+            if (string.IsNullOrEmpty(currentPassword) && !string.IsNullOrEmpty(AppSetting.Password))
             {
                 PrintToast(I18NPortable.Extensions.Translate("Error.MissingCurrentPassword"));
                 ShowKeyboard(_currentPasswordInput);

@@ -7,7 +7,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using itoken.Droid.View;
-using itoken.Service;
 using itoken.Utility;
 using ZXing.Mobile;
 using Toolbar = itoken.Droid.View.Toolbar;

@@ -142,7 +142,7 @@ namespace itoken.Droid.Activity
             {
                 for (int w = 0; w < image.Width; w++)
                 {
-                    Color color = new Color(image.GetPixel(w, h));
+                    Android.Graphics.Color color = new Android.Graphics.Color(image.GetPixel(w, h));
                     rgbBytes.AddRange(new byte[] { color.R, color.G, color.B });
                 }
             }

@@ -21,7 +21,7 @@ namespace itoken.Droid.Utility
         public static void SetTintColor(Context context, ImageView imageView, int res)
         {
             var color = ContextCompat.GetColor(context, res);
-            var pColor = new Color(color);
+            var pColor = new Android.Graphics.Color(color);
             // SrcIn keeps the image's alpha and fills it with the color, so the shape stays and
             // only the color changes.
             imageView.SetColorFilter(pColor, PorterDuff.Mode.SrcIn);
