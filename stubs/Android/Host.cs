@@ -44,7 +44,7 @@ namespace Android.Host
         public List<string> Errors { get; } = new List<string>();
         public List<Dialog> Dialogs { get; } = new List<Dialog>();
         public List<Activity> Stack { get; } = new List<Activity>();
-        internal List<(Activity activity, string[] permissions, int code)> PermissionRequests { get; } = new List<(Activity, string[], int)>();
+        public List<(Activity activity, string[] permissions, int code)> PermissionRequests { get; } = new List<(Activity, string[], int)>();
         internal (Activity activity, int code)? Picker;
         internal ZXing.Mobile.ZXingScannerFragment Scanner;
         internal ValuesXml Values { get; }

@@ -104,9 +104,11 @@ namespace Security.Tests
             return new string(chars);
         }
 
+        /// <summary>An account as the service puts it in a QR code, with the company's name and banner.</summary>
         public static string Account(string server, long companyId, string username, string code)
         {
-            return Text("{\"companyId\":" + companyId + ",\"username\":\"" + username + "\",\"code\":\"" + code + "\",\"server\":\"" + server + "\",\"version\":2}");
+            return Text("{\"companyId\":" + companyId + ",\"username\":\"" + username + "\",\"code\":\"" + code + "\",\"server\":\"" + server
+                + "\",\"version\":2,\"companyName\":\"Company " + companyId + "\",\"companyBanner\":\"banner" + companyId + ".png\"}");
         }
 
         /// <summary>A PNG of the QR code in a temporary file.</summary>
