@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.Routing;
 using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.Extensions.Logging;
 
@@ -41,24 +40,6 @@ namespace TokenServer
             var app = builder.Build();
             var state = new State();
             string dir = Path.GetFullPath(dataDir);
-
-            app.UseRouting();
-            app.Use(async (ctx, next) =>
-            {
-                // Routing ignores case, the real service does not: the literal part must match exactly.
-                if (ctx.GetEndpoint() is RouteEndpoint endpoint)
-                {
-                    string raw = endpoint.RoutePattern.RawText;
-                    int brace = raw.IndexOf('{');
-                    string literal = brace < 0 ? raw : raw.Substring(0, brace);
-                    if (!ctx.Request.Path.Value.StartsWith(literal, StringComparison.Ordinal))
-                    {
-                        ctx.Response.StatusCode = StatusCodes.Status404NotFound;
-                        return;
-                    }
-                }
-                await next(ctx);
-            });
 
             app.MapPost("/MobileAPI/api/deviceservice/devices/registration/{company_id}/{username}",
                 async (HttpContext ctx, string company_id, string username) =>
@@ -232,10 +213,6 @@ namespace TokenServer
 
         private static IResult Image(string dir, string name)
         {
-            if (name.Contains('/') || name.Contains('\\') || name.Contains(".."))
-            {
-                return Results.BadRequest();
-            }
             string path = Path.Combine(dir, "images", name);
             if (!File.Exists(path))
             {
