@@ -1,3 +1,4 @@
+// Stand-in for the token service: runs the server of Server.cs alone, on 127.0.0.1.
 using System;
 using System.IO;
 using Microsoft.Extensions.Hosting;
