@@ -46,7 +46,6 @@ namespace Android.App
         public Application Application => (Application)Android.App.Application.Context;
         public FragmentManager FragmentManager { get; }
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
-        public bool IsFinishing { get; internal set; }
 
         public Activity() { FragmentManager = CreateFragmentManager(); }
 
@@ -83,7 +82,7 @@ namespace Android.App
         public virtual void StartActivity(Intent intent) { Phone.Current.Post(() => Phone.Current.StartActivity(this, intent, -1)); }
         public void StartActivity(Type type) { StartActivity(new Intent(this, type)); }
         public void StartActivityForResult(Intent intent, int requestCode) { Phone.Current.Post(() => Phone.Current.StartActivity(this, intent, requestCode)); }
-        public void Finish() { IsFinishing = true; Phone.Current.Post(() => Phone.Current.Finish(new[] { this })); }
+        public void Finish() { Phone.Current.Post(() => Phone.Current.Finish(new[] { this })); }
         public void FinishAffinity() { Phone.Current.FinishAffinity(this); }
         public void SetResult(Result resultCode) { this.resultCode = resultCode; }
         public void SetResult(Result resultCode, Intent data) { this.resultCode = resultCode; resultData = data; }

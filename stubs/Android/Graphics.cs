@@ -1,5 +1,5 @@
 // Stand-in for Android.Graphics and Android.Provider.MediaStore: colours, bitmaps decoded from image
-// files (StbImageSharp), drawables that keep their bounds; nothing is drawn.
+// files (StbImageSharp), drawables; nothing is drawn.
 using System.IO;
 using StbImageSharp;
 
@@ -54,9 +54,9 @@ namespace Android.Graphics
         {
             var image = ImageResult.FromStream(stream, ColorComponents.RedGreenBlueAlpha);
             var pixels = new int[image.Width * image.Height];
+            var d = image.Data;
             for (int i = 0; i < pixels.Length; i++)
             {
-                var d = image.Data;
                 pixels[i] = d[i * 4 + 3] << 24 | d[i * 4] << 16 | d[i * 4 + 1] << 8 | d[i * 4 + 2];
             }
             return new Bitmap(image.Width, image.Height, pixels);
@@ -68,13 +68,9 @@ namespace Android.Graphics.Drawables
 {
     public class Drawable : Java.Lang.Object
     {
-        public Rect Bounds { get; private set; }
-        public int Draws { get; private set; }
-        public void SetBounds(int left, int top, int right, int bottom) { Bounds = new Rect(left, top, right, bottom); }
-        public void Draw(Canvas canvas) { Draws++; }
+        public void SetBounds(int left, int top, int right, int bottom) { }
+        public void Draw(Canvas canvas) { }
     }
-
-    public record Rect(int Left, int Top, int Right, int Bottom);
 
     public class ColorDrawable : Drawable
     {

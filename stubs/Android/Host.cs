@@ -38,7 +38,6 @@ namespace Android.Host
         public int SdkInt { get; set; } = 29;
         public bool Rooted { get; set; }
         public bool NetworkOn { get; set; } = true;
-        public bool Keyboard { get; internal set; }
         public HashSet<string> Granted { get; } = new HashSet<string>();
         public List<string> Toasts { get; } = new List<string>();
         public List<string> Errors { get; } = new List<string>();
@@ -220,7 +219,6 @@ namespace Android.Host
 
         internal void FinishAffinity(Activity activity)
         {
-            foreach (var a in Stack) if (Affinity(a) == Affinity(activity)) a.IsFinishing = true;
             Post(() =>
             {
                 var list = new List<Activity>();

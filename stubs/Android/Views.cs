@@ -30,7 +30,6 @@ namespace Android.Views
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public float RotationY { get; set; }
         public float TranslationY { get; set; }
-        public float Alpha { get; set; } = 1;
         public int Bottom => 0;
         public int Width => 1080;
         public int PaddingLeft => 0;
@@ -48,7 +47,7 @@ namespace Android.Views
 
         public bool RequestFocus() { return true; }
         public void SetBackgroundResource(int resid) { BackgroundResource = resid; }
-        public void StartAnimation(Animations.Animation animation) { if (animation.FillAfter) Alpha = animation.to; }
+        public void StartAnimation(Animations.Animation animation) { }
         public ViewPropertyAnimator Animate() { return new ViewPropertyAnimator(this); }
 
         public virtual View FindViewById(int id) { return Id == id ? this : null; }
@@ -130,7 +129,6 @@ namespace Android.Views.Animations
 {
     public class Animation : Java.Lang.Object
     {
-        internal float to = 1;
         public long StartOffset { get; set; }
         public long Duration { get; set; }
         public bool FillAfter { get; set; }
@@ -138,7 +136,7 @@ namespace Android.Views.Animations
 
     public class AlphaAnimation : Animation
     {
-        public AlphaAnimation(float fromAlpha, float toAlpha) { to = toAlpha; }
+        public AlphaAnimation(float fromAlpha, float toAlpha) { }
     }
 }
 
@@ -154,9 +152,9 @@ namespace Android.Views.InputMethods
 
     public class InputMethodManager : Java.Lang.Object
     {
-        public bool ShowSoftInput(Android.Views.View view, ShowFlags flags) { Phone.Current.Keyboard = true; return true; }
+        public bool ShowSoftInput(Android.Views.View view, ShowFlags flags) { return true; }
         public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags) { }
-        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) { Phone.Current.Keyboard = false; return true; }
+        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) { return true; }
     }
 }
 
