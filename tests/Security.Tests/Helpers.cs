@@ -37,6 +37,15 @@ namespace Security.Tests
             phone.Granted.Add(Android.Manifest.Permission.Camera);
             return phone;
         }
+
+        /// <summary>Does the action and returns the toast it shows, waiting for one made in the background.</summary>
+        public static string Toast(this Phone phone, Action action)
+        {
+            int count = phone.Toasts.Count;
+            action();
+            Xunit.Assert.True(phone.WaitFor(() => phone.Toasts.Count > count), phone.Screen());
+            return phone.Toasts[phone.Toasts.Count - 1];
+        }
     }
 
     public sealed class TestServer : IDisposable

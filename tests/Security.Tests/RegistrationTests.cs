@@ -37,14 +37,6 @@ namespace Security.Tests
             Assert.DoesNotContain(phone.Stack, a => a is SetupSuccessActivity);
         }
 
-        string Toast(Action action)
-        {
-            int count = phone.Toasts.Count;
-            action();
-            Assert.True(phone.WaitFor(() => phone.Toasts.Count > count), phone.Screen());
-            return phone.Toasts.Last();
-        }
-
         [Fact]
         public void ACameraScanRegistersTheAccount()
         {
@@ -73,22 +65,22 @@ namespace Security.Tests
         {
             OpenScanner();
             void Scan(string text) { phone.Camera(Qr.Image(text)); }
-            Assert.Equal("Invalid QR code.", Toast(() => Scan("not one of ours")));
-            Assert.Equal("This company is not supported by the app.", Toast(() => Scan(Qr.Account(server.Url, 1003, "frank", "ACT-678901"))));
-            Assert.Equal("This user is disabled.", Toast(() => Scan(Qr.Account(server.Url, 1001, "carol", "ACT-345678"))));
-            Assert.Equal("Incorrect activation code.", Toast(() => Scan(Qr.Account(server.Url, 1001, "bob", "wrong"))));
-            Assert.Equal("Invalid server address.", Toast(() => Scan(Qr.Account("no server", 1001, "bob", "ACT-234567"))));
-            Assert.Contains("refused", Toast(() => Scan(Qr.Account("http://127.0.0.1:9/", 1001, "bob", "ACT-234567"))), StringComparison.OrdinalIgnoreCase);
+            Assert.Equal("Invalid QR code.", phone.Toast(() => Scan("not one of ours")));
+            Assert.Equal("This company is not supported by the app.", phone.Toast(() => Scan(Qr.Account(server.Url, 1003, "frank", "ACT-678901"))));
+            Assert.Equal("This user is disabled.", phone.Toast(() => Scan(Qr.Account(server.Url, 1001, "carol", "ACT-345678"))));
+            Assert.Equal("Incorrect activation code.", phone.Toast(() => Scan(Qr.Account(server.Url, 1001, "bob", "wrong"))));
+            Assert.Equal("Invalid server address.", phone.Toast(() => Scan(Qr.Account("no server", 1001, "bob", "ACT-234567"))));
+            Assert.Contains("refused", phone.Toast(() => Scan(Qr.Account("http://127.0.0.1:9/", 1001, "bob", "ACT-234567"))), StringComparison.OrdinalIgnoreCase);
 
             phone.Granted.Remove(Android.Manifest.Permission.ReadPhoneState);
             Scan(Qr.Account(server.Url, 1001, "bob", "ACT-234567"));
             Assert.True(phone.WaitFor(() => phone.Screen().Contains("permission prompt: android.permission.READ_PHONE_STATE")));
-            Assert.Equal("Permission is needed to register this device.", Toast(() => phone.AnswerPermission(false)));
+            Assert.Equal("Permission is needed to register this device.", phone.Toast(() => phone.AnswerPermission(false)));
             Assert.Empty(AccountManager.Instance.GetAccountList());
 
             phone.Tap("Album");
             phone.Pick(Qr.Image("not one of ours"));
-            Assert.Equal("Invalid QR code.", Toast(() => phone.Tap("OK")));
+            Assert.Equal("Invalid QR code.", phone.Toast(() => phone.Tap("OK")));
             phone.Back();
 
             Scan(Qr.Account(server.Url, 1001, "bob", "ACT-234567"));
@@ -101,7 +93,7 @@ namespace Security.Tests
         public void OkWithoutAnImageAsksForOne()
         {
             phone.Start(typeof(QRCodeActivity));
-            Assert.Equal("Please choose an image first.", Toast(() => phone.Tap("OK")));
+            Assert.Equal("Please choose an image first.", phone.Toast(() => phone.Tap("OK")));
         }
     }
 }

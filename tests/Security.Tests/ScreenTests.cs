@@ -15,14 +15,6 @@ namespace Security.Tests
     {
         readonly Phone phone = TestPhone.Boot();
 
-        string Toast(Action action)
-        {
-            int count = phone.Toasts.Count;
-            action();
-            Assert.True(phone.Toasts.Count > count, phone.Screen());
-            return phone.Toasts.Last();
-        }
-
         void Fill(string current, string password, string confirm)
         {
             foreach (var (id, text) in new[] { ("et_currentPassword", current), ("et_new_password", password), ("et_confirmnew_password", confirm) })
@@ -56,7 +48,7 @@ namespace Security.Tests
             foreach (var (current, password, confirm, message) in cases)
             {
                 Fill(current, password, confirm);
-                Assert.Equal(message, Toast(() => phone.Tap("Done")));
+                Assert.Equal(message, phone.Toast(() => phone.Tap("Done")));
             }
             Assert.Equal("abcD12", AppSetting.Password);
             Fill("abcD12", "xyzW34", "xyzW34");
@@ -85,7 +77,7 @@ namespace Security.Tests
             phone.Back();
             Assert.IsType<UnlockActivity>(phone.Top);
             phone.Type("et_password", "9");
-            Assert.Equal("Incorrect password.", Toast(() => phone.Done("et_password")));
+            Assert.Equal("Incorrect password.", phone.Toast(() => phone.Done("et_password")));
             phone.Type("et_password", typed);
             Assert.Contains("EditText#et_password \"" + password + "\"", phone.Screen());
             phone.Done("et_password");
