@@ -38,7 +38,7 @@ namespace itoken.Crypto
                     a = a + 1;
                 }
 
-                int b = i - bits;
+                int b = (i - bits) % len;
                 if (b < 0)
                 {
                     b = b + len;

@@ -173,9 +173,16 @@ namespace itoken.Manager
                     else if (!string.IsNullOrEmpty(response.Content))
                     {
                         //Check if HTTP status not succ
-                        var resp = Newtonsoft.Json.JsonConvert.DeserializeObject<Response>(response.Content);
-                        errorCode = resp.errorCode;
-                        errorMsg =resp.errorMessage.Translate();
+                        try
+                        {
+                            var resp = Newtonsoft.Json.JsonConvert.DeserializeObject<Response>(response.Content);
+                            errorCode = resp.errorCode;
+                            errorMsg =resp.errorMessage.Translate();
+                        }
+                        catch (Exception)
+                        {
+                            errorMsg = "HTTP Status: " + response.StatusDescription;
+                        }
                     }
                     else
                     {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Text;
 using Android.Host;
 using itoken;
 using itoken.Manager;
@@ -71,6 +73,22 @@ namespace Security.Tests
             var unreachable = Call(done => Manager.Register(NewAccount("http://127.0.0.1:9/", 1001, "bob", "ACT-234567"), done));
             Assert.Equal(-999, unreachable.errorCode);
             Assert.False(string.IsNullOrEmpty(unreachable.errorMessage));
+            using (var gateway = new HttpListener())
+            {
+                var url = "http://127.0.0.1:" + TestServer.FreePort() + "/";
+                gateway.Prefixes.Add(url);
+                gateway.Start();
+                gateway.GetContextAsync().ContinueWith(context =>
+                {
+                    var answer = context.Result.Response;
+                    answer.StatusCode = 502;
+                    answer.ContentType = "text/html";
+                    answer.OutputStream.Write(Encoding.UTF8.GetBytes("<html>Bad Gateway</html>"));
+                    answer.Close();
+                });
+                var badGateway = Call(done => Manager.Register(NewAccount(url, 1001, "bob", "ACT-234567"), done));
+                Assert.Equal((-999, "HTTP Status: Bad Gateway"), (badGateway.errorCode, badGateway.errorMessage));
+            }
             Assert.Single(Manager.GetAccountList());
         }
 

@@ -62,12 +62,18 @@ namespace Security.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target);
             }
+            var port = FreePort();
+            app = TokenServer.Server.Start(DataDir, port);
+            Url = "http://127.0.0.1:" + port + "/";
+        }
+
+        public static int FreePort()
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            app = TokenServer.Server.Start(DataDir, port);
-            Url = "http://127.0.0.1:" + port + "/";
+            return port;
         }
 
         public string DataDir { get; }
@@ -105,7 +111,7 @@ namespace Security.Tests
             {
                 int a = (i + bits) % len;
                 if (a == 0) a = 1;
-                int b = i - bits;
+                int b = (i - bits) % len;
                 if (b < 0) b += len;
                 if (b == 0) b = 1;
                 (chars[a], chars[b]) = (chars[b], chars[a]);

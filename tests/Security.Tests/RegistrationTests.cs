@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Android.Host;
+using itoken;
 using itoken.Droid.Activity;
 using itoken.Manager;
 using Xunit;
@@ -44,6 +45,17 @@ namespace Security.Tests
             Assert.Contains("camera: scanning", phone.Screen());
             phone.Camera(Qr.Image(Qr.Account(server.Url, 1001, "alice", "ACT-123456")));
             AssertSetupSuccess("Company 1001", "alice");
+        }
+
+        [Fact]
+        public void AShortCodeWithoutAServerRegistersOnTheServiceAddress()
+        {
+            AppSetting.WebServiceAddress = server.Url;
+            OpenScanner();
+            phone.Camera(Qr.Image(Qr.Text("{\"username\":\"bob\",\"companyId\":1001,\"code\":\"ACT-234567\",\"version\":2}")));
+            Assert.True(phone.WaitFor(() => phone.Top is SetupSuccessActivity), phone.Screen());
+            var account = AccountManager.Instance.GetAccountList().Single();
+            Assert.Equal(("bob", server.Url), (account.username, account.server));
         }
 
         [Fact]
