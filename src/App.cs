@@ -52,7 +52,7 @@ namespace itoken
 
             // Called for its side effects only: the v1 to v2 move and realm key creation happen at
             // startup, after the first-run keychain clearing above.
-            GetRealmInstance ();
+            GetRealmInstance ().Dispose ();
 
             //Initialize Image Cache 
             var httpClient = new HttpClient();
@@ -125,6 +125,7 @@ namespace itoken
                     // The v1 file is emptied but kept; the next call deletes it because the v2
                     // file now exists.
                     realmV1.Write(() => realmV1.RemoveAll());
+                    realmV1.Dispose();
 
                 }
             }

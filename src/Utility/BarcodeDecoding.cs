@@ -34,7 +34,7 @@ namespace itoken.Utility
             width = binaryBitmap.Width;
             height = binaryBitmap.Height;
 
-            return reader.Decode(imageData, width, height, RGBLuminanceSource.BitmapFormat.ARGB32);
+            return reader.Decode(imageData, width, height, RGBLuminanceSource.BitmapFormat.RGBA32);
         }
 
         private BarcodeReaderGeneric GetReader(BarcodeFormat? format, KeyValuePair<DecodeHintType, object>[] aditionalHints)
@@ -54,6 +54,14 @@ namespace itoken.Utility
                 if (format.HasValue)
                 {
                     reader.Options.PossibleFormats.Add(format.Value);
+                }
+            }
+
+            if (aditionalHints != null)
+            {
+                foreach (var hint in aditionalHints)
+                {
+                    reader.Options.Hints[hint.Key] = hint.Value;
                 }
             }
 

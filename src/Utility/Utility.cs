@@ -102,6 +102,7 @@ namespace itoken.Utility
                         os.Flush();
                     }
                 }
+                process.Destroy();
             }
             catch (Java.Lang.Exception e)
             {

@@ -56,6 +56,9 @@ namespace Java.Lang
     {
         public Stream OutputStream { get; internal set; }
         public Stream InputStream { get; internal set; }
+
+        /// <summary>Ends the process and closes its streams.</summary>
+        public void Destroy() { OutputStream.Dispose(); InputStream.Dispose(); }
     }
 
     public class Runtime : Object

@@ -56,7 +56,7 @@ namespace Realms
     /// File: JSON { schemaVersion, objects: { typeName: [ {prop: value} ] } }; with a key it is
     /// "RLMSTUB1" | IV(16) | HMAC-SHA256(key[32..], IV + ciphertext) | AES-256-CBC(key[..32], json).
     /// </summary>
-    public class Realm
+    public class Realm : IDisposable
     {
         private static readonly object Sync = new object();
         private static readonly Dictionary<string, Store> Cache = new Dictionary<string, Store>();
@@ -118,6 +118,11 @@ namespace Realms
                 File.Delete(config.DatabasePath);
                 return existed;
             }
+        }
+
+        /// <summary>Closes this instance. It holds no file handle here; the shared store stays cached.</summary>
+        public void Dispose()
+        {
         }
 
         /// <summary>A live query: each enumeration sees the stored objects as they are then.</summary>

@@ -42,6 +42,7 @@ namespace itoken.Droid.Activity
             {
                 Platform.Init(Application);
                 ZXing.Net.Mobile.Forms.Android.Platform.Init();
+                isMobileBarcodeScannerInitialized = true;
             }
         }
 
