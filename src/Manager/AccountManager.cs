@@ -85,7 +85,7 @@ namespace itoken.Manager
                 Console.WriteLine(ex.ToString());
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    onDone.Invoke(new Response(-997, "Error.InvalidServerUrl".Translate()));
+                    onDone.Invoke(new Response(Constant.ERROR_SERVER_URL, "Error.InvalidServerUrl".Translate()));
                 });
                 return;
             }
@@ -108,7 +108,7 @@ namespace itoken.Manager
 
             if (!AppSetting.DemoModeEnabled)
             {
-                int errorCode = -999; 
+                int errorCode = Constant.ERROR_NETWORK; 
                 string errorMsg = null;
                 if (response.ErrorException == null)
                 {
@@ -151,7 +151,7 @@ namespace itoken.Manager
                         }
                         catch (Exception ex)
                         {
-                            errorCode = -998;
+                            errorCode = Constant.ERROR_JSON;
                             errorMsg = ex.Message;
                         }
                     }
@@ -254,7 +254,7 @@ namespace itoken.Manager
                 var response = await client.ExecuteAsync(request);
 
 
-                int errorCode = -999;
+                int errorCode = Constant.ERROR_NETWORK;
                 string errorMsg = null;
                 if (response.ErrorException == null)
                 {
@@ -292,7 +292,7 @@ namespace itoken.Manager
                         }
                         catch (Exception ex)
                         {
-                            errorCode = -998;
+                            errorCode = Constant.ERROR_JSON;
                             errorMsg = ex.Message;
                         }
                     }
@@ -363,7 +363,7 @@ namespace itoken.Manager
             request.Timeout = REQUEST_TIMEOUT_IN_MS;
             var response = await client.ExecuteAsync(request);
 
-            int errorCode = -999;
+            int errorCode = Constant.ERROR_NETWORK;
             string errorMsg = null;
             if (response.ErrorException == null)
             {
@@ -405,7 +405,7 @@ namespace itoken.Manager
                     }
                     catch (Exception ex)
                     {
-                        errorCode = -998;
+                        errorCode = Constant.ERROR_JSON;
                         errorMsg = ex.Message;
                     }
                 }
@@ -500,7 +500,6 @@ namespace itoken.Manager
 
             if (accounts.Count() > 0)
             {
-                long nowTS = DateTimeOffset.Now.ToUnixTimeMilliseconds();
                 var existingAcc = accounts.First();
                 realm.Write(() =>
                 {
@@ -659,13 +658,13 @@ namespace itoken.Manager
         {
             switch (errorCode)
             {
-                case -201: return "Error.CompanyNotFound".Translate();
-                case -102: return "Error.UserNotFound".Translate();
-                case -108: return "Error.UserDisabled".Translate();
-                case -116: return "Error.QRCodeExpired".Translate();
-                case -105: return "Error.IncorrectActivationCode".Translate();
-                case -109: return "Error.AlreadyRegistered".Translate();
-                case -401: return "Error.FailToSendRegSuccessEmail".Translate();
+                case Constant.ERROR_COMPANY_NOT_FOUND: return "Error.CompanyNotFound".Translate();
+                case Constant.ERROR_USER_NOT_FOUND: return "Error.UserNotFound".Translate();
+                case Constant.ERROR_USER_DISABLED: return "Error.UserDisabled".Translate();
+                case Constant.ERROR_QR_CODE_EXPIRED: return "Error.QRCodeExpired".Translate();
+                case Constant.ERROR_INCORRECT_ACTIVATION_CODE: return "Error.IncorrectActivationCode".Translate();
+                case Constant.ERROR_USER_ALREADY_ACTIVATED: return "Error.AlreadyRegistered".Translate();
+                case Constant.ERROR_FAIL_TO_SEND_REG_SUCCESS_EMAIL: return "Error.FailToSendRegSuccessEmail".Translate();
                 default:
                     return null;
             }
@@ -679,13 +678,13 @@ namespace itoken.Manager
             String serverAddress = null;
             //Datetime 修改格式yyyyMMddHHmmss
             string today = DateTime.Now.ToString("yyyyMMddHHmmss");
-            String id = account.username;
-            String cside = account.companyId.ToString();
-            string auth = Mysha(String.Format("{0}{1}{2:yyyyMMdd}", id, cside, DateTime.Now));
+            String userId = account.username;
+            String companyId = account.companyId.ToString();
+            string auth = Sha256Hex(String.Format("{0}{1}{2:yyyyMMdd}", userId, companyId, DateTime.Now));
 
-            int errorCode = -999;
+            int errorCode = Constant.ERROR_NETWORK;
             string errorMsg = null;
-            KeyChainHelper KeyChainHelper = new KeyChainHelper(() => { return Android.App.Application.Context; });
+            KeyChainHelper keyChainHelper = new KeyChainHelper(() => { return Android.App.Application.Context; });
             //save reqbody to midware and get deviceid
             if (!String.IsNullOrEmpty(account.server))
             {
@@ -705,13 +704,13 @@ namespace itoken.Manager
                 {
                     isidnull = true;
                     Console.WriteLine(ex.ToString());
-                    onDone.Invoke(new Response(-997, "Error.InvalidServerUrl".Translate()));
+                    onDone.Invoke(new Response(Constant.ERROR_SERVER_URL, "Error.InvalidServerUrl".Translate()));
                 });
                 return;
             }
             var request = new RestRequest("db.php", Method.Get);
-            request.AddParameter("userId", id);
-            request.AddParameter("companyId", cside);
+            request.AddParameter("userId", userId);
+            request.AddParameter("companyId", companyId);
             request.AddParameter("dateTime", today);
             request.AddParameter("auth", auth);
             
@@ -719,17 +718,17 @@ namespace itoken.Manager
             var response = await client.ExecuteAsync(request);
             if (response.ErrorException == null)
             {
-                var myid = response.Content;
-                myid = myid.Replace("\r", "").Replace("\n", "");
+                var deviceId = response.Content;
+                deviceId = deviceId.Replace("\r", "").Replace("\n", "");
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    if ((myid == null) || (myid == ""))
+                    if ((deviceId == null) || (deviceId == ""))
                     {
                         isidnull = true;
                         return;
                     }
                     isidnull = false;
-                    KeyChainHelper.SaveKey("IDFV_key", myid);
+                    keyChainHelper.SaveKey("IDFV_key", deviceId);
                 });
                 return;
             }
@@ -758,17 +757,16 @@ namespace itoken.Manager
         }
 
         //algorithm
-        private String Mysha(String input)
+        private String Sha256Hex(String input)
         {
-            SHA256 sHA256 = new SHA256Managed();
-            Byte[] hasBytes = sHA256.ComputeHash(Encoding.UTF8.GetBytes(input));//将字符串转换成字节数组存入字节数组中
+            SHA256 sha256 = new SHA256Managed();
+            Byte[] hashBytes = sha256.ComputeHash(Encoding.UTF8.GetBytes(input));//将字符串转换成字节数组存入字节数组中
             StringBuilder stringBuilder = new StringBuilder();
-            for (int i = 0; i < hasBytes.Length; i++)
+            for (int i = 0; i < hashBytes.Length; i++)
             {
-                stringBuilder.Append(hasBytes[i].ToString("x2"));//将字节数组中每个元素替换成16进制表示
+                stringBuilder.Append(hashBytes[i].ToString("x2"));//将字节数组中每个元素替换成16进制表示
             }
-            input = stringBuilder.ToString();
-            return input;
+            return stringBuilder.ToString();
         }
 
         //getdevicetoken
@@ -796,7 +794,7 @@ namespace itoken.Manager
                 Console.WriteLine(ex.ToString());
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    onDone.Invoke(new Response(-997, "Error.InvalidServerUrl".Translate()));
+                    onDone.Invoke(new Response(Constant.ERROR_SERVER_URL, "Error.InvalidServerUrl".Translate()));
                 });
                 return;
             }
@@ -809,7 +807,7 @@ namespace itoken.Manager
 
             request.Timeout = REQUEST_TIMEOUT_IN_MS;
 
-            KeyChainHelper KeyChainHelper = new KeyChainHelper(() => { return Android.App.Application.Context; });
+            KeyChainHelper keyChainHelper = new KeyChainHelper(() => { return Android.App.Application.Context; });
 
             var response = await client.ExecuteAsync(request);
 
@@ -817,7 +815,7 @@ namespace itoken.Manager
             if (!AppSetting.DemoModeEnabled)
             {
 
-                int errorCode = -999;
+                int errorCode = Constant.ERROR_NETWORK;
                 string errorMsg = null;
                 if (response.ErrorException == null)
                 {
@@ -833,15 +831,15 @@ namespace itoken.Manager
                             {
                                 if (resp.errorCode == 0)
                                 {
-                                    String myid = resp.device_token;
-                                    Console.WriteLine("取得token：" + myid);
-                                    if ((myid == null) || (myid == ""))
+                                    String deviceToken = resp.device_token;
+                                    Console.WriteLine("取得token：" + deviceToken);
+                                    if ((deviceToken == null) || (deviceToken == ""))
                                     {
                                         RemoveAccount(account);
                                     }
                                     else
                                     {
-                                        KeyChainHelper.SaveKey("IDFV_key", myid);
+                                        keyChainHelper.SaveKey("IDFV_key", deviceToken);
                                     }
                                 }
                                 else
@@ -863,7 +861,7 @@ namespace itoken.Manager
                         }
                         catch (Exception ex)
                         {
-                            errorCode = -998;
+                            errorCode = Constant.ERROR_JSON;
                             errorMsg = ex.Message;
                         }
                     }
