@@ -15,7 +15,6 @@ namespace itoken.Utility
     public class Hardware
     {
         private static Hardware _Default;
-        public static int n;
         public static string errmsg;
         public static int errCode;
 
@@ -70,11 +69,11 @@ namespace itoken.Utility
             {
                 // API 26 to 28 need the GetSerial call, which throws without phone-state
                 // permission and so lands in the catch below.
-                if ((int)Build.VERSION.SdkInt >= 26 && (int)Build.VERSION.SdkInt < 29)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O && Build.VERSION.SdkInt < BuildVersionCodes.Q)
                 {
                     id = Build.GetSerial();
                 }
-                else if ((int)Build.VERSION.SdkInt >= 29)
+                else if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                 {
 
                     // From API 29 the serial is not available to ordinary apps, so a random UUID
@@ -99,7 +98,7 @@ namespace itoken.Utility
                 {
                     AccountManager.Instance.RemoveAccount(accountlist);
                 }
-                Console.WriteLine(e.Message.ToString());
+                Console.WriteLine(e.Message);
                 id = Java.Util.UUID.RandomUUID().ToString();
 
             }
@@ -111,8 +110,6 @@ namespace itoken.Utility
         {
             var accountlist = AccountManager.Instance.GetAccountList();
 
-            var aa = Android.App.Application.Context;
-            var app_context_current = Android.App.Application.Context.ApplicationContext;
             var keyChainHelper = new KeyChainHelper(() => Android.App.Application.Context);
             keyChainHelper.SaveKey("IDFV_key", id);
         }
@@ -122,8 +119,6 @@ namespace itoken.Utility
             String id = null;
             var accountlist = AccountManager.Instance.GetAccountList();
 
-            var aa = Android.App.Application.Context;
-            var app_context_current = Android.App.Application.Context.ApplicationContext;
             var keyChainHelper = new KeyChainHelper(() => Android.App.Application.Context);
 
             // This is the same entry saveID writes, so a stored id survives across launches.
@@ -139,24 +134,24 @@ namespace itoken.Utility
                 // GetDeviceIdInternal cannot run from this path.
                 if (accountlist.Count > 0)
                 {
-                    Getmydeviceid(accountlist[0]);
+                    GetDeviceIdFromServer(accountlist[0]);
                 }
                 else
                 {
 
                     id = GetDeviceIdInternal();
                     Console.WriteLine("產生的id：" + id);
-                    var ISSA = keyChainHelper.SetKey("IDFV_key", id);
-                    Console.WriteLine(String.Format("有沒有存：{0}", ISSA));
+                    var isSaved = keyChainHelper.SetKey("IDFV_key", id);
+                    Console.WriteLine(String.Format("有沒有存：{0}", isSaved));
                     keyChainHelper.SaveKey("IDFV_key", id);
 
                 }
             }
             return id;
         }
-        private void Getmydeviceid(Account account)
+        private void GetDeviceIdFromServer(Account account)
         {
-            Console.WriteLine("Getmydeviceid");
+            Console.WriteLine("GetDeviceIdFromServer");
             AccountManager.Instance.GetDeviceToken(account,
                     obj =>
                     {
@@ -171,7 +166,6 @@ namespace itoken.Utility
                         }
                         else
                         {
-                            long deviceid = obj.deviceId;
                             Console.WriteLine("沒有錯誤");
                         }
 
@@ -180,19 +174,15 @@ namespace itoken.Utility
         }
         private string GetDeviceModel()
         {
-            String md = null;
-
             // Falls back to the device name when Model is empty, then appends the manufacturer,
             // giving "Model (Manufacturer)".
-            md = Build.Model;
-            if (String.IsNullOrEmpty(md))
+            String model = Build.Model;
+            if (String.IsNullOrEmpty(model))
             {
-                md = Build.Device;
+                model = Build.Device;
             }
 
-            md = String.Format("{0} ({1})", md, Build.Manufacturer);
-
-            return md;
+            return String.Format("{0} ({1})", model, Build.Manufacturer);
         }
 
         /// <summary>

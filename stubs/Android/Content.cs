@@ -145,7 +145,7 @@ namespace Android.OS
 {
     public interface IBinder { }
 
-    public enum BuildVersionCodes { M = 23, O = 26, P = 28, Q = 29, R = 30 }
+    public enum BuildVersionCodes { M = 23, O = 26, Q = 29 }
 
     public class Bundle : Java.Lang.Object
     {

@@ -11,12 +11,9 @@ namespace itoken.Droid.Helpers
 {
     public class PermissionCheck : AppCompatActivity
     {
-        public const int RequestLocationId = 0;
+        public const int RequestPermissionsId = 0;
 
-        /// <summary>
-        /// Despite its name this group holds camera, storage and phone state, not location.
-        /// </summary>
-        public static string[] PermissionsGroupLocation =
+        public static string[] PermissionsGroupScan =
                         {
                             Android.Manifest.Permission.Camera,
                             Android.Manifest.Permission.ReadExternalStorage,
@@ -29,7 +26,7 @@ namespace itoken.Droid.Helpers
         /// </summary>
         public async Task<bool> SDKVersionCheck()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 return true;
             }
