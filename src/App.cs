@@ -104,7 +104,7 @@ namespace itoken
                         // next call tries again.
                         Realm.DeleteRealm(realmConfigV1);
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         //do nth
                     }

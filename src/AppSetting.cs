@@ -491,10 +491,8 @@ namespace itoken
 
         public static bool IsSharedApp()
         {
-            var v = GetContext().Resources.GetInteger(Resource.Integer.isSharedApp);
             // Any nonzero resource value counts as shared.
-            return v != 0;
-
+            return GetContext().Resources.GetInteger(Resource.Integer.isSharedApp) != 0;
         }
 
         public static bool ShowCusImage()

@@ -26,13 +26,11 @@ namespace itoken.Utility
         {
             var reader = GetReader(format, aditionalHints);
 
-            var width = 0;
-            var height = 0;
             //to data
             var binaryBitmap = _imageHelper.GetBinaryBitmap(imageData);
             // Only width and height are taken from the helper's bitmap.
-            width = binaryBitmap.Width;
-            height = binaryBitmap.Height;
+            var width = binaryBitmap.Width;
+            var height = binaryBitmap.Height;
 
             return reader.Decode(imageData, width, height, RGBLuminanceSource.BitmapFormat.RGBA32);
         }
@@ -51,10 +49,7 @@ namespace itoken.Utility
             if (format.HasValue)
             {
                 reader.Options.PossibleFormats = new List<BarcodeFormat>();
-                if (format.HasValue)
-                {
-                    reader.Options.PossibleFormats.Add(format.Value);
-                }
+                reader.Options.PossibleFormats.Add(format.Value);
             }
 
             if (aditionalHints != null)

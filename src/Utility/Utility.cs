@@ -58,7 +58,7 @@ namespace itoken.Utility
         internal static bool IsDeviceSecured()
         {
             //Check for rooting.
-            Boolean able_check = true;
+            Boolean isSecured = true;
             try
             {
                 //Get Root Access
@@ -78,19 +78,19 @@ namespace itoken.Utility
                     bool exitSu = false;
                     if (null == currUid)
                     {
-                        able_check = true;
+                        isSecured = true;
                         exitSu = false;
                         Console.WriteLine("Can't get root access or denied by user");
                     }
-                    else if (true == currUid.Contains("uid=0"))
+                    else if (currUid.Contains("uid=0"))
                     {
-                        able_check = false;
+                        isSecured = false;
                         exitSu = true;
                         Console.WriteLine("Root access granted");
                     }
                     else
                     {
-                        able_check = true;
+                        isSecured = true;
                         exitSu = true;
                         Console.WriteLine("Root access rejected: " + currUid);
                     }
@@ -106,12 +106,12 @@ namespace itoken.Utility
             }
             catch (Java.Lang.Exception e)
             {
-                able_check = true;
+                isSecured = true;
                 // Root access is denied  
                 Console.WriteLine("Root access rejected [" + e.Class.Name + "] : " + e.Message);
             }
 
-            return able_check;
+            return isSecured;
         }
 
         /// <summary>

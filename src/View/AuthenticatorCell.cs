@@ -40,11 +40,7 @@ namespace itoken.View
       }
     }
 
-    /// <summary>
-    /// Category reads and writes the AccountNo bindable property, so a binding to "AccountNo"
-    /// changes this value.
-    /// </summary>
-    public string Category
+    public string AccountNo
     {
       get
       {
@@ -56,11 +52,7 @@ namespace itoken.View
       }
     }
 
-    /// <summary>
-    /// ImageFilename reads and writes the LogoUrl bindable property, so a binding to "LogoUrl"
-    /// changes this value.
-    /// </summary>
-    public string ImageFilename
+    public string LogoUrl
     {
       get
       {

@@ -119,7 +119,7 @@ namespace Security.Tests
             cell.SetBinding(AuthenticatorCell.AccountNoProperty, "AccountNo");
             cell.SetBinding(AuthenticatorCell.LogoUrlProperty, "LogoUrl");
             cell.BindingContext = new { Name = "HTB", AccountNo = "alice", LogoUrl = "logo1001.png" };
-            Assert.Equal(("HTB", "alice", "logo1001.png"), (cell.Name, cell.Category, cell.ImageFilename));
+            Assert.Equal(("HTB", "alice", "logo1001.png"), (cell.Name, cell.AccountNo, cell.LogoUrl));
         }
     }
 }

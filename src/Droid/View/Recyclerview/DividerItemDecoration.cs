@@ -53,19 +53,18 @@ namespace itoken.Droid.View.Recyclerview
                 // Adding the rounded TranslationY keeps the line under the row while it moves,
                 // e.g. bottom 120 with translation 10.4 puts the top at 130.
                 var top = child.Bottom + lp.BottomMargin;
-                var bottom = (int) (child.TranslationY + 0.5f);
-                top += bottom;
-                var bottom1 = top + DividerHeight;
+                var translation = (int) (child.TranslationY + 0.5f);
+                top += translation;
+                var bottom = top + DividerHeight;
                 var childLeft = left;
                 // A tag that implements DecorationAttr replaces this decoration's PaddingLeft for
                 // that one row.
-                if (child.Tag is DecorationAttr)
+                if (child.Tag is DecorationAttr attr)
                 {
-                    var attr = (DecorationAttr) child.Tag;
                     childLeft = parent.PaddingLeft + attr.GetPaddingLeft();
                 }
 
-                _divider.SetBounds(childLeft, top, right, bottom1);
+                _divider.SetBounds(childLeft, top, right, bottom);
                 _divider.Draw(c);
             }
         }

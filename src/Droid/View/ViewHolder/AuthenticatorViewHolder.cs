@@ -35,20 +35,20 @@ namespace itoken.Droid.View.ViewHolder
         public void SetAccount(Model.Account account)
         {
             _account = account;
-            var shortNameZH = account.GetLocalizedShortName(AppSetting.SelectedLanguage);
-            var fullNameZH = account.GetLocalizedName(AppSetting.SelectedLanguage);
+            var localizedShortName = account.GetLocalizedShortName(AppSetting.SelectedLanguage);
+            var localizedName = account.GetLocalizedName(AppSetting.SelectedLanguage);
             string fullName = null;
             if (!string.IsNullOrEmpty(account.nickname))
             {
-                fullName = string.Format("{0} ({1})", account.nickname, fullNameZH);
+                fullName = string.Format("{0} ({1})", account.nickname, localizedName);
             }
             else if (!string.IsNullOrEmpty(account.companyShortName) || !string.IsNullOrEmpty(account.companyShortName_ZH_TW) || !string.IsNullOrEmpty(account.companyShortName_ZH_CN))
             {
-                fullName = string.Format("{0} ({1})", shortNameZH, fullNameZH);
+                fullName = string.Format("{0} ({1})", localizedShortName, localizedName);
             }
             else
             {
-                fullName = fullNameZH;
+                fullName = localizedName;
             }
             CompanyName.SetText(fullName, TextView.BufferType.Normal);
 
