@@ -8,7 +8,7 @@ namespace itoken.Droid
     /// from a move between the app's own screens.
     /// </summary>
     [Application]
-    public class MainActivity : Application
+    public class MainApplication : Application
     {
         private const int MAX_ACTIVITY_TRANSITION_TIME_MS = 2000;
 

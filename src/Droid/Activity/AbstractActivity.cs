@@ -49,7 +49,7 @@ namespace itoken.Droid.Activity
 			// Subclasses can return false here to keep the lock timer from starting when they
 			// pause.
 			if (ShouldStartActivityTransitionTimer())
-				((MainActivity)Application).StartActivityTransitionTimer();
+				((MainApplication)Application).StartActivityTransitionTimer();
 		}
 
 		protected void PrintToast(string message){
@@ -144,9 +144,9 @@ namespace itoken.Droid.Activity
 		protected bool CheckAppLock()
 		{
             var isLocked = false;
-			var mainActivity = (MainActivity)Application;
+			var mainApplication = (MainApplication)Application;
 			// The lock applies only after backgrounding, on a secured device, with a password set.
-			if (mainActivity.WasInBackground && itoken.Utility.Utility.IsDeviceSecured() &&
+			if (mainApplication.WasInBackground && itoken.Utility.Utility.IsDeviceSecured() &&
 				!string.IsNullOrEmpty(AppSetting.Password))
 			{
                 // If locked, then start the Unlock Activity
@@ -157,7 +157,7 @@ namespace itoken.Droid.Activity
 			}
 			// The timer is stopped whether or not the lock applied, so returning from another
 			// screen doesn't count as backgrounding.
-			mainActivity.StopActivityTransitionTimer();
+			mainApplication.StopActivityTransitionTimer();
 
             return isLocked;
 		}
